@@ -96,11 +96,11 @@ namespace Box.Client
 
         /// <summary>
         /// Needs a drive ("C:") or UNC share ("\\server\share") plus at least one folder: "C:\Box"
-        /// matches, "C:\" does not.
+        /// matches, "C:\" does not. A rooted folder below "/" matches too, "/" alone does not.
         /// </summary>
         private static bool IsValidPath(string path)
         {
-            Regex r = new Regex(@"^([a-zA-Z]\:|\\\\[^\/\\:*?""<>|]+\\[^\/\\:*?""<>|]+)(\\[^\/:*?""<>|]+)$");
+            Regex r = new Regex(@"^([a-zA-Z]\:|\\\\[^\/\\:*?""<>|]+\\[^\/\\:*?""<>|]+)(\\[^\/:*?""<>|]+)$|^(/[^/]+)+/?$");
             return r.IsMatch(path);
         }
 

@@ -1,7 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Box.V1;
-using Exceptions = Box.V1.Exceptions;
 using System.Text;
 
 namespace Box.Client
@@ -27,6 +25,9 @@ namespace Box.Client
                 if (settings.Sync)
                 {
                     gui_.AutoHide = true;
+                    // The window handle must exist before the sync starts, so that its log and
+                    // progress calls from worker threads are marshalled to the UI thread.
+                    IntPtr handle = gui_.Handle;
                     gui_.DoSync();
                 }
 

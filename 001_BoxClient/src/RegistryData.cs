@@ -92,8 +92,9 @@ namespace Box.Client
         string ConvertPathToRegKeyName(string filePath)
         {
             // The registry uses backslash as its key separator. Swapping it keeps the whole
-            // checkout path as one key name, e.g. C:\Box becomes C:/Box.
-            return filePath.Replace('\\', '/');
+            // checkout path as one key name, e.g. C:\Box becomes C:/Box. A leading separator is
+            // dropped, so /home/box becomes home/box.
+            return filePath.Replace('\\', '/').TrimStart(Path.DirectorySeparatorChar);
         }
 
         public void Delete()
@@ -183,8 +184,8 @@ namespace Box.Client
         string GetEntrySubPath()
         {
             // Entry path relative to the checkout folder, e.g. C:\Box\a\b.txt under C:\Box gives
-            // a\b.txt. Its backslashes make nested subkeys.
-            return remoteEntry_.FullPath.Substring(checkoutPath_.Length).Trim('\\');
+            // a\b.txt. Its separators make nested subkeys.
+            return remoteEntry_.FullPath.Substring(checkoutPath_.Length).Trim(Path.DirectorySeparatorChar);
         }
 
         public void WriteToRegsitry()
