@@ -381,7 +381,8 @@ namespace Box.Client
 
         private bool IsHiveFileExcluded(string relativePath)
         {
-            return User.Default.ExcludeHiveFiles && relativePath.Contains(@"Windows\System32\config\noma\");
+            // The pattern takes the platform's separator, as the relative path does.
+            return User.Default.ExcludeHiveFiles && relativePath.Contains(@"Windows\System32\config\noma\".Replace('\\', Path.DirectorySeparatorChar));
         }
 
         /// <summary>
