@@ -5,6 +5,9 @@ using Box.Client;
 using BoxSync.Core;
 using Xunit;
 
+// Mono's settings provider is not safe when two test classes load User.Default at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
@@ -68,6 +71,16 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(a, "x.txt")));
             Assert.Equal("z", File.ReadAllText(Path.Combine(a, "z.txt")));
             Assert.False(Directory.Exists(Path.Combine(b, "d")));
+
+            File.WriteAllText(Path.Combine(a, "z.txt"), "changed in a");
+            Sync(clientA, a);
+            Sync(clientB, b);
+            Assert.Equal("changed in a", File.ReadAllText(Path.Combine(b, "z.txt")));
+
+            File.WriteAllText(Path.Combine(b, "z.txt"), "changed in b");
+            Sync(clientB, b);
+            Sync(clientA, a);
+            Assert.Equal("changed in b", File.ReadAllText(Path.Combine(a, "z.txt")));
         }
 
         [Fact]

@@ -823,6 +823,7 @@ namespace Box.Client
                 remoteEntry.Id = entry.Id = file.ID;
                 remoteEntry.CreatedOnBox = entry.CreatedOnBox = file.Created;
                 remoteEntry.UpdatedOnBox = entry.UpdatedOnBox = file.Updated;
+                remoteEntry.Info = entry.Info;
 
                 SetAttribsDescription(entry);
             }

@@ -18,7 +18,7 @@ namespace Box.Client
         public string DescriptionOnBox { get; set; }
         public DateTime? CreatedOnBox { get; set; }
         public DateTime? UpdatedOnBox { get; set; }
-        public FileInfoEx Info { get; private set; }
+        public FileInfoEx Info { get; set; }
         public HashSet<BoxEntry> Children { get; private set; }
 
         public BoxEntry() : this(0, ObjectType.file, 0, "", "", "")

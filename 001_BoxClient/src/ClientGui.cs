@@ -255,8 +255,9 @@ namespace Box.Client
                 }
                 else
                 {
-                    // The sum must stay within Maximum; the Value setter throws otherwise.
-                    progressBar_.Value += value;
+                    // The sum must stay within Maximum; the Value setter throws otherwise. The
+                    // kept value follows the bar, so ending a sync leaves the bar where it is.
+                    progressValue_ = progressBar_.Value += value;
                 }
             });
         }
@@ -265,8 +266,8 @@ namespace Box.Client
         {
             this.UIThread(delegate
             {
-                // Adds to the current Maximum: 100 followed by a call with 50 gives 150.
-                progressBar_.Maximum += value;
+                // Each sync's total becomes the Maximum, so the bar fills when that sync is done.
+                progressBar_.Maximum = value;
                 progressBar_.Value = 0;
                 progressValue_ = 0;
             });

@@ -129,10 +129,9 @@ namespace Box.Client
             }
             else
             {
-                bool hasSameData = entryOnFs.HasSameData(this.remoteEntry_);
-                // For files, any of a newer write time, changed attributes or changed data marks
-                // the file as modified.
-                return LastWriteLocally.Value < entryOnFs.Info.LastWriteTimeUtc || !hasSameAttributes || !hasSameData;
+                // For files, a write time newer than the one recorded at the last sync, or
+                // changed attributes, marks the file as modified.
+                return LastWriteLocally.Value < entryOnFs.Info.LastWriteTimeUtc || !hasSameAttributes;
             }
         }
 
