@@ -84,11 +84,6 @@ namespace Box.Client
             return Info.HasSameData(new FileInfoEx(SystemInfo()));
         }
 
-        public bool HasSameData(BoxEntry rhs)
-        {
-            return Info.HasSameData(rhs.Info);
-        }
-
         public bool HasSameAttributes(BoxEntry rhs)
         {
             return Info.Attributes == rhs.Info.Attributes;
