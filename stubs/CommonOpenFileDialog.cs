@@ -1,5 +1,6 @@
 // Stand-in for the Windows API Code Pack's folder picker (Microsoft.WindowsAPICodePack.Dialogs). The
 // real one needs the Windows shell; this one hands the work on to Windows Forms' FolderBrowserDialog.
+using System;
 using System.Windows.Forms;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -10,7 +11,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel = 2
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : IDisposable
     {
         public bool EnsureReadOnly { get; set; }
         public bool IsFolderPicker { get; set; }
@@ -36,6 +37,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 FileName = dialog.SelectedPath;
                 return CommonFileDialogResult.Ok;
             }
+        }
+
+        /// <summary>
+        /// ShowDialog already disposes the FolderBrowserDialog it opens, so nothing is left to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Box.Client;
 using BoxSync.Core;
+using Microsoft.Win32;
 using Xunit;
 
 // Mono's settings provider is not safe when two test classes load User.Default at once.
@@ -83,6 +84,51 @@ namespace Tests
             Assert.Equal("changed in b", File.ReadAllText(Path.Combine(a, "z.txt")));
         }
 
+        /// <summary>
+        /// Signs the token out, as the user's other computer would, as the sync deletes a remote file.
+        /// </summary>
+        private class SignOutOnDelete : StringWriter
+        {
+            private readonly string token_;
+
+            public SignOutOnDelete(string token)
+            {
+                token_ = token;
+            }
+
+            public override void WriteLine(string value)
+            {
+                if (value.StartsWith("Deleting Box"))
+                {
+                    new BoxManager("", "", null, token_).Logout();
+                }
+            }
+        }
+
+        [Fact]
+        public void SyncCountsARefusedRemoteDeletionAndKeepsItsRecord()
+        {
+            var client = new BoxClient(token_);
+            string a = Checkout("a", "x.txt");
+            Sync(client, a);
+            File.Delete(Path.Combine(a, "x.txt"));
+
+            TextWriter console = Console.Out;
+            Console.SetOut(new SignOutOnDelete(token_));
+            try
+            {
+                client.SyncFolder(a, 0);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(1, client.ErrorsCount);
+            var entry = new BoxEntry(0, ObjectType.file, 0, "x.txt", "", a);
+            Assert.True(new RegistryData(client.Account.Email, a, entry).WasFileDownloadedEarlier());
+        }
+
         [Fact]
         public void SyncKeepsTheLocalCopyOfAFileChangedOnBothSides()
         {
@@ -139,6 +185,8 @@ namespace Tests
             client.MoveCheckout(a, moved);
 
             Assert.False(Directory.Exists(a));
+            string checkouts = Path.Combine(@"Software\GalroRen\Box.Client\Checkout", client.Account.Email);
+            Assert.Null(Registry.CurrentUser.OpenSubKey(checkouts + "\\" + a.TrimStart('/')));
             var entry = new BoxEntry(new FileInfo(Path.Combine(moved, "x.txt")));
             Assert.True(new RegistryData(client.Account.Email, moved, entry).WasFileDownloadedEarlier());
         }

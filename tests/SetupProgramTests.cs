@@ -21,15 +21,18 @@ namespace Tests
             string second = RunSetup(tmp);
             Assert.Contains("Action: Reinstall", second);
             Assert.Contains("REINSTALL=ALL REINSTALLMODE=VOMUS", second);
+
+            // Started from another folder, as a shortcut may do, it still finds its package.
+            Assert.Contains("ProductCode: {84911D7D-7EB4-43e0-8AE5-6F03E26FFB05}", RunSetup(tmp, tmp));
         }
 
         /// <summary>
         /// As the README starts it: from the folder with the stand-in package, msiexec.exe on PATH.
         /// </summary>
-        private static string RunSetup(string tmp)
+        private static string RunSetup(string tmp, string workDir = null)
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            var psi = new ProcessStartInfo("mono", "Setup.exe") { WorkingDirectory = dir, UseShellExecute = false };
+            var psi = new ProcessStartInfo("mono", Path.Combine(dir, "Setup.exe")) { WorkingDirectory = workDir ?? dir, UseShellExecute = false };
             psi.EnvironmentVariables["TMPDIR"] = tmp;
             psi.EnvironmentVariables["PATH"] = dir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             using (Process setup = Process.Start(psi))

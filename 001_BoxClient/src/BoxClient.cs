@@ -84,7 +84,7 @@ namespace Box.Client
             }
 
             // Token must be assigned before this line because the manager is created with it.
-            manager_ = new BoxManager(apiKey_, "http://box.net/api/1.0/soap", null, Token);
+            manager_ = new BoxManager(apiKey_, "https://box.net/api/1.0/soap", null, Token);
 
             UpdateMinMaxThreads(User.Default.MinThreads, User.Default.MaxThreads);
             UpdateRetriesCount(User.Default.RetriesCount);
@@ -125,7 +125,7 @@ namespace Box.Client
                     throw new ApiException("Login.GetTicket", getTicketStatus.ToString());
                 }
 
-                LoginForm lf = new LoginForm(ticket);
+                using LoginForm lf = new LoginForm(ticket);
                 lf.ShowDialog();
                 
                 string authtoken;
@@ -201,7 +201,7 @@ namespace Box.Client
             }
             catch (Exception e)
             {
-                Program.WriteLogLine("\r\n>>>GetAllEntries. Error: " + e.Message + "\r\n" + folderPath + "\r\n");
+                Program.WriteLogLine("\r\n>>>GetAllEntries. Error: {0}\r\n{1}\r\n", e.Message, folderPath);
 
                 throw;
             }
@@ -653,7 +653,14 @@ namespace Box.Client
         {
             DisplayFileSystemInfoAttributes("Deleting Box", deletedEntry);
 
-            Program.CodeWithRetries(() => manager_.DeleteObject(deletedEntry.Id, deletedEntry.Type), retriesCount_);
+            Program.CodeWithRetries(() =>
+            {
+                var status = manager_.DeleteObject(deletedEntry.Id, deletedEntry.Type);
+                if (status != DeleteObjectStatus.Success)
+                {
+                    throw new ApiException("DeleteObject", deletedEntry.FullPath, status.ToString());
+                }
+            }, retriesCount_);
         }
 
         private void SetLastUpdate(string rootPath, BoxEntry remoteParentFolder)
@@ -795,7 +802,7 @@ namespace Box.Client
             }
             catch (Exception e)
             {
-                Program.WriteLogLine("\r\n>>>CreateFolder. Error: " + e.Message + "\r\n" + entry.FullPath + "\r\n");
+                Program.WriteLogLine("\r\n>>>CreateFolder. Error: {0}\r\n{1}\r\n", e.Message, entry.FullPath);
 
                 throw;
             }
@@ -829,7 +836,7 @@ namespace Box.Client
             }
             catch (Exception e)
             {
-                Program.WriteLogLine("\r\n>>>UploadFile. Error: " + e.Message + "\r\n"+ entry.FullPath + "\r\n");
+                Program.WriteLogLine("\r\n>>>UploadFile. Error: {0}\r\n{1}\r\n", e.Message, entry.FullPath);
 
                 throw;
             }
@@ -861,7 +868,7 @@ namespace Box.Client
             }
             catch (Exception e)
             {
-                Program.WriteLogLine("\r\n>>>SetAttribsDescription. Error: " + e.Message + "\r\n");
+                Program.WriteLogLine("\r\n>>>SetAttribsDescription. Error: {0}\r\n", e.Message);
 
                 throw;
             }
@@ -890,7 +897,7 @@ namespace Box.Client
             }
             catch (Exception e)
             {
-                Program.WriteLogLine("\r\n>>>Failed to move checkout folder. Error: " + e.Message + "\r\n");
+                Program.WriteLogLine("\r\n>>>Failed to move checkout folder. Error: {0}\r\n", e.Message);
 
                 if (isDone)
                 {

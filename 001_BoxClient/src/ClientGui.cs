@@ -131,7 +131,7 @@ namespace Box.Client
             }
             catch (Exception ex)
             {
-                Program.WriteLogLine("Synchronization failed. Error: " + ex.Message);
+                Program.WriteLogLine("Synchronization failed. Error: {0}", ex.Message);
             }
         }
 
@@ -147,7 +147,7 @@ namespace Box.Client
             }
             catch (Exception ex)
             {
-                Program.WriteLogLine("Synchronization failed. Error: " + ex.Message);
+                Program.WriteLogLine("Synchronization failed. Error: {0}", ex.Message);
             }
         }
 
@@ -171,6 +171,15 @@ namespace Box.Client
         /// </summary>
         private void AsyncOpComplete(IAsyncResult ar)
         {
+            try
+            {
+                ((AsyncMethodCaller)((System.Runtime.Remoting.Messaging.AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                Program.WriteLogLine("Synchronization failed. Error: {0}", ex.Message);
+                ++client_.ErrorsCount;
+            }
             this.UIThread(delegate
             {
                 StatusText = ComposeCompletionState((string)ar.AsyncState);
@@ -310,9 +319,9 @@ namespace Box.Client
 
         private decimal CalcMinThreadsValue()
         {
-            // Decimal division keeps the fraction: 70 gives 7, 15 gives 1.5.
+            // Decimal division keeps the fraction: 70 gives 7, 15 gives 1.5, and below 10 it is 1.
             decimal minThreads = maxThreads_.Value / 10;
-            return minThreads > 0 ? minThreads : 1;
+            return minThreads >= 1 ? minThreads : 1;
         }
 
         private void maxRetriesCount_ValueChanged(object sender, EventArgs e)
@@ -330,7 +339,7 @@ namespace Box.Client
             string oldPath = Path;
             try
             {
-                var dlg = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog();
+                using var dlg = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog();
                 dlg.EnsureReadOnly = false;
                 dlg.IsFolderPicker = true;
                 dlg.EnsurePathExists = false;

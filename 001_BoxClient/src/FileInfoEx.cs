@@ -33,8 +33,9 @@ namespace Box.Client
         {
             get
             {
-                // Valid only when all three times are later than DateTime.MinValue.
-                return Attributes != FileAttributes.Normal && IsValidDateTime(CreationTimeUtc) 
+                // Valid only when some kept flag is set, which a default record lacks, and all three
+                // times are later than DateTime.MinValue.
+                return Attributes != FilterAttributes(FileAttributes.Normal) && IsValidDateTime(CreationTimeUtc) 
                     && IsValidDateTime(LastAccessTimeUtc) && IsValidDateTime(LastWriteTimeUtc);
             }
         }

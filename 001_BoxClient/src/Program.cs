@@ -36,7 +36,7 @@ namespace Box.Client
             }
             catch (Exception e)
             {
-                WriteLogLine("Error: " + e.Message);
+                WriteLogLine("Error: {0}", e.Message);
             }
             finally
             {

@@ -77,9 +77,11 @@ namespace Box.Client
 
             // Only the checkout-path key is renamed. Entry keys below it move along with it, since
             // the whole tree is copied.
-            RegistryKey accountRegKey = Registry.CurrentUser.CreateSubKey(accountRegroot);
+            using RegistryKey accountRegKey = Registry.CurrentUser.CreateSubKey(accountRegroot);
+            rootKey_.Close();
             RegistryUtilities.RenameSubKey(accountRegKey, oldEntryName, newEntryName);
 
+            checkoutPath_ = newPath;
             OpenRootKey();
         }
 
@@ -154,7 +156,8 @@ namespace Box.Client
         {
             get
             {
-                return FromStringObject(GetEntryRegKey().GetValue(BOX_ENTRY_CREATED_ON_BOX_NAME));
+                using RegistryKey key = GetEntryRegKey();
+                return FromStringObject(key.GetValue(BOX_ENTRY_CREATED_ON_BOX_NAME));
             }
         }
 
@@ -162,7 +165,8 @@ namespace Box.Client
         {
             get
             {
-                return FromStringObject(GetEntryRegKey().GetValue(BOX_ENTRY_LAST_UPDATED_ON_BOX_NAME));
+                using RegistryKey key = GetEntryRegKey();
+                return FromStringObject(key.GetValue(BOX_ENTRY_LAST_UPDATED_ON_BOX_NAME));
             }
         }
 
@@ -170,7 +174,8 @@ namespace Box.Client
         {
             get
             {
-                return FromStringObject(GetEntryRegKey().GetValue(BOX_ENTRY_LAST_WRITE_LOCALLY_NAME));
+                using RegistryKey key = GetEntryRegKey();
+                return FromStringObject(key.GetValue(BOX_ENTRY_LAST_WRITE_LOCALLY_NAME));
             }
         }
 
@@ -189,7 +194,7 @@ namespace Box.Client
 
         public void WriteToRegsitry()
         {
-            RegistryKey key = GetEntryRegKey();
+            using RegistryKey key = GetEntryRegKey();
             key.SetValue(BOX_ENTRY_CREATED_ON_BOX_NAME, GetUtcFileTimeSafe(remoteEntry_.CreatedOnBox));
             key.SetValue(BOX_ENTRY_LAST_UPDATED_ON_BOX_NAME, GetUtcFileTimeSafe(remoteEntry_.UpdatedOnBox));
             key.SetValue(BOX_ENTRY_LAST_WRITE_LOCALLY_NAME, GetUtcFileTimeSafe(remoteEntry_.Info.LastWriteTimeUtc));

@@ -22,10 +22,10 @@ namespace Box.Client
         {
 
             //Create new key
-            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName);
+            using RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName);
 
             //Open the sourceKey we are copying from
-            RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy);
+            using RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy);
 
             RecurseCopyKey(sourceKey, destinationKey);
 
@@ -51,8 +51,8 @@ namespace Box.Client
             //Call myself
             foreach (string sourceSubKeyName in sourceKey.GetSubKeyNames())
             {
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-                RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
+                using RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
+                using RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
                 RecurseCopyKey(sourceSubKey, destSubKey);
             }
         }

@@ -31,6 +31,7 @@ namespace Setup
                 // and user registry data, and recache the package. /l*vx! writes a verbose log
                 // with extra debug data and flushes each line, so the log survives a crash.
                 startInfo.Arguments = string.Format("/i {0} REINSTALL=ALL REINSTALLMODE=VOMUS /l*vx! \"{1}\"", PkgName, PkgLogFile);
+                startInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 startInfo.WindowStyle = ProcessWindowStyle.Normal;
                 
                 var pkgProcess = new Process();
@@ -46,8 +47,10 @@ namespace Setup
                 var startInfo = new ProcessStartInfo();
                 startInfo.FileName = "msiexec.exe";
                 // Plain install with the same flushed verbose log. PkgName is unquoted and
-                // relative, so it resolves against the current working directory.
+                // relative, so msiexec runs in the launcher's folder, where the package lies,
+                // whatever folder the launcher was started from.
                 startInfo.Arguments = string.Format("/i {0} /l*vx! \"{1}\"", PkgName, PkgLogFile);
+                startInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 startInfo.WindowStyle = ProcessWindowStyle.Normal;
 
                 var pkgProcess = new Process();
