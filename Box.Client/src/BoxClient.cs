@@ -522,7 +522,7 @@ namespace Box.Client
 
         private void AdvanceProgressOnDuplicateEntriesCount(Dictionary<string, BoxEntry> remoteEntries, IEnumerable<BoxEntry> remoteOnlyEntries)
         {
-            Program.IncremenProgress(remoteEntries.Count - remoteOnlyEntries.Count());
+            Program.IncrementProgress(remoteEntries.Count - remoteOnlyEntries.Count());
         }
 
         /// <summary>
@@ -598,11 +598,11 @@ namespace Box.Client
                         entryOnFs = new BoxEntry(remoteEntry.SystemInfo());
                     }
 
-                    registryData.WriteToRegsitry();
+                    registryData.WriteToRegistry();
                     break;
                 case ExpectedAction.Upload:
                     UploadEntry(ref remoteEntry, remoteParentFolder, entryOnFs);
-                    registryData.WriteToRegsitry();
+                    registryData.WriteToRegistry();
                     break;
                 case ExpectedAction.DeleteLocally:
                     isCompletedWithingAction = false;
@@ -618,7 +618,7 @@ namespace Box.Client
                     break;
             }
 
-            Program.IncremenProgress(1);
+            Program.IncrementProgress(1);
 
             if (isCompletedWithingAction)
             {

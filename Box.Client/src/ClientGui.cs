@@ -252,7 +252,7 @@ namespace Box.Client
             this.UIThread(delegate { logBox_.Text += html; });
         }
 
-        public void IncremenProgress(int value)
+        public void IncrementProgress(int value)
         {
             this.UIThread(delegate
             {

@@ -70,11 +70,11 @@ namespace Box.Client
             }
         }
 
-        public static void IncremenProgress(int value)
+        public static void IncrementProgress(int value)
         {
             if (gui_ != null)
             {
-                gui_.IncremenProgress(value);
+                gui_.IncrementProgress(value);
             }
         }
 

@@ -192,7 +192,7 @@ namespace Box.Client
             return remoteEntry_.FullPath.Substring(checkoutPath_.Length).Trim(Path.DirectorySeparatorChar);
         }
 
-        public void WriteToRegsitry()
+        public void WriteToRegistry()
         {
             using RegistryKey key = GetEntryRegKey();
             key.SetValue(BOX_ENTRY_CREATED_ON_BOX_NAME, GetUtcFileTimeSafe(remoteEntry_.CreatedOnBox));
