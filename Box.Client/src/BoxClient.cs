@@ -456,15 +456,15 @@ namespace Box.Client
                 
                 // Computed before local entries are processed, because uploads in that step fill
                 // in ids on the remote side.
-                var localOnlyEntries = CalcRemoteOnlyEntries(parentFolderOnFs, remoteParentFolder);
+                var remoteOnlyEntries = CalcRemoteOnlyEntries(parentFolderOnFs, remoteParentFolder);
 
                 SyncLocalEntries(parentFolderOnFs, remoteEntries, rootPath, remoteParentFolder);
                 
                 // Example: 5 remote entries, 2 of them remote-only, adds 3 steps for the matched
                 // pairs counted on both sides.
-                AdvanceProgressOnDuplicateEntriesCount(remoteEntries, localOnlyEntries);
+                AdvanceProgressOnDuplicateEntriesCount(remoteEntries, remoteOnlyEntries);
 
-                SyncRemoteOnlyEntries(localOnlyEntries, rootPath, remoteParentFolder);
+                SyncRemoteOnlyEntries(remoteOnlyEntries, rootPath, remoteParentFolder);
             }
             catch (Exception e)
             {
@@ -581,7 +581,7 @@ namespace Box.Client
 
             // Deletions do not recurse, since the deleted folder's contents have nothing left to
             // sync.
-            bool isCompletedWithingAction = true;
+            bool syncChildren = true;
 
             // The sync-state record is keyed by the remote entry when one exists, otherwise by the
             // local entry.
@@ -605,12 +605,12 @@ namespace Box.Client
                     registryData.WriteToRegistry();
                     break;
                 case ExpectedAction.DeleteLocally:
-                    isCompletedWithingAction = false;
+                    syncChildren = false;
                     DeleteEntryFromFs(entryOnFs);
                     registryData.Delete();
                     break;
                 case ExpectedAction.DeleteRemotely:
-                    isCompletedWithingAction = false;
+                    syncChildren = false;
                     DeleteEntryFromBox(remoteEntry);
                     registryData.Delete();
                     break;
@@ -620,7 +620,7 @@ namespace Box.Client
 
             Program.IncrementProgress(1);
 
-            if (isCompletedWithingAction)
+            if (syncChildren)
             {
                 // Only folders are queued; the recursive pass compares the two sides' children.
                 DoSyncFolderAsync(entryOnFs, remoteEntry, rootPath);
@@ -644,14 +644,14 @@ namespace Box.Client
 
         private void DeleteEntryFromFs(BoxEntry deletedEntry)
         {
-            DisplayFileSystemInfoAttributes("Deleting", deletedEntry);
+            LogEntryAction("Deleting", deletedEntry);
             
             Program.CodeWithRetries(() => deletedEntry.DeleteFromFs(), retriesCount_);
         }
 
         private void DeleteEntryFromBox(BoxEntry deletedEntry)
         {
-            DisplayFileSystemInfoAttributes("Deleting Box", deletedEntry);
+            LogEntryAction("Deleting Box", deletedEntry);
 
             Program.CodeWithRetries(() =>
             {
@@ -689,7 +689,7 @@ namespace Box.Client
             if (!entry.DoesPhysicallyExist())
             {
                 Directory.CreateDirectory(entry.FullPath);
-                DisplayFileSystemInfoAttributes("Downloading", entry);
+                LogEntryAction("Downloading", entry);
             }
             ApplyFileAttributes(entry);
         }
@@ -701,7 +701,7 @@ namespace Box.Client
             bool isLocalFileValid = entry.DoesPhysicallyExist() && entry.HasSamePhysicalData();
             if (!isLocalFileValid)
             {
-                DisplayFileSystemInfoAttributes("Downloading", entry);
+                LogEntryAction("Downloading", entry);
 
                 downloader_.DownloadFile(entry, retriesCount_);
             }
@@ -757,7 +757,7 @@ namespace Box.Client
             }
         }
 
-        private void DisplayFileSystemInfoAttributes(string action, BoxEntry entry)
+        private void LogEntryAction(string action, BoxEntry entry)
         {
             string entryType = null;
 
@@ -782,7 +782,7 @@ namespace Box.Client
         {
             try
             {
-                DisplayFileSystemInfoAttributes("Uploading", entry);
+                LogEntryAction("Uploading", entry);
                 var response = manager_.CreateFolder(entry.Name, parentFolderId, false);
                 // FolderExists is accepted, so a retry after a partly failed create reuses the
                 // existing folder.
@@ -817,7 +817,7 @@ namespace Box.Client
         {
             try
             {
-                DisplayFileSystemInfoAttributes("Uploading", entry);
+                LogEntryAction("Uploading", entry);
 
                 var response = manager_.AddFile(entry.FullPath, folderId);
                 if (response.Status != UploadFileStatus.Success)

@@ -11,7 +11,7 @@ namespace Box.Client
     public class ClientGui : Form
     {
         private BoxClient client_;
-        private Color normalTextColor_ = Color.Black;
+        private Color normalBackColor_ = Color.Black;
         internal string defaultCaption_;
         public bool AutoHide = false;
 
@@ -113,13 +113,13 @@ namespace Box.Client
                 // to restore.
                 if (path_.BackColor != Color.Red)
                 {
-                    normalTextColor_ = path_.BackColor;
+                    normalBackColor_ = path_.BackColor;
                     path_.BackColor = Color.Red;
                 }
             }
             else if (path_.BackColor == Color.Red)
             {
-                path_.BackColor = normalTextColor_;
+                path_.BackColor = normalBackColor_;
             }
         }
 
@@ -248,8 +248,8 @@ namespace Box.Client
         /// </summary>
         public void WriteLogLine(string format, params object[] arg)
         {
-            string html = string.Format(format + Environment.NewLine, arg);
-            this.UIThread(delegate { logBox_.Text += html; });
+            string line = string.Format(format + Environment.NewLine, arg);
+            this.UIThread(delegate { logBox_.Text += line; });
         }
 
         public void IncrementProgress(int value)

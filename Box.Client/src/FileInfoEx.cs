@@ -146,9 +146,9 @@ namespace Box.Client
             return (FileAttributes)result;
         }
 
-        int GetAttribValue(FileAttributes attrib, char attribute)
+        int GetAttribValue(FileAttributes attrib, char sign)
         {
-            if (attribute == '+')
+            if (sign == '+')
             {
                 return (int)attrib;
             }

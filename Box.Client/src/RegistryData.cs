@@ -146,10 +146,10 @@ namespace Box.Client
         {
             // SetValue stores a long as a string, so the recorded timestamps come back here as
             // strings. A stored 0 parses to the FILETIME epoch, not null.
-            string strer = str as string;
-            return (String.IsNullOrEmpty(strer))
+            string text = str as string;
+            return (String.IsNullOrEmpty(text))
                 ? null
-                : (DateTime?)DateTime.FromFileTimeUtc(long.Parse(strer));
+                : (DateTime?)DateTime.FromFileTimeUtc(long.Parse(text));
         }
 
         public DateTime? CreatedOnBox
