@@ -78,7 +78,7 @@ namespace CommandLine
 
         private static bool Names(FieldInfo field, string arg)
         {
-            var option = (OptionAttribute)field.GetCustomAttribute(typeof(OptionAttribute));
+            var option = field.GetCustomAttribute<OptionAttribute>();
             return option != null
                 && ((option.ShortName != null && arg == "-" + option.ShortName) || arg == "--" + option.LongName);
         }

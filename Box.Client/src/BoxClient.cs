@@ -51,8 +51,7 @@ namespace Box.Client
             {
                 if (account_ == null)
                 {
-                    var response = manager_.GetAccountInfo();
-                    account_ = response.User;
+                    account_ = manager_.GetAccountInfo().User;
                 }
 
                 return account_;

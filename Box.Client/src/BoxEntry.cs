@@ -71,7 +71,7 @@ namespace Box.Client
 
         public FileSystemInfo SystemInfo()
         {
-            return IsFolder ? (FileSystemInfo)new DirectoryInfo(FullPath) : new FileInfo(FullPath);
+            return IsFolder ? new DirectoryInfo(FullPath) : new FileInfo(FullPath);
         }
 
         public bool DoesPhysicallyExist()

@@ -301,7 +301,7 @@ namespace Box.Client
                     progressBar_.Value = progressValue_;
                     progressBar_.Style = ProgressBarStyle.Continuous;
                 });
-            };
+            }
         }
 
         private void logBox__TextChanged(object sender, EventArgs e)

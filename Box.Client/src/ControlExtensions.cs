@@ -18,7 +18,7 @@ namespace Box.Client
                {
                    queued_.Enqueue(code);
                }
-               @this.BeginInvoke((System.Action)RunOldest);
+               @this.BeginInvoke(RunOldest);
                return;
             }
             code.Invoke();            

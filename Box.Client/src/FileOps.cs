@@ -104,13 +104,13 @@ namespace Box.Client
             Program.WriteLogLine("Permissions:");
             foreach (AccessEntry account in sec.Permissions)
             {
-                Program.WriteLogLine(String.Format("  {0} : {1} : {2}", account.Trustee.FullName, account.Inheritance, account.Rights));
+                Program.WriteLogLine("  {0} : {1} : {2}", account.Trustee.FullName, account.Inheritance, account.Rights);
             }
 
             Program.WriteLogLine("Auditing:");
             foreach (AccessEntry account in sec.Auditing)
             {
-                Program.WriteLogLine(String.Format("  {0} : {1} : {2}", account.Trustee.FullName, account.Inheritance, account.Rights));
+                Program.WriteLogLine("  {0} : {1} : {2}", account.Trustee.FullName, account.Inheritance, account.Rights);
             }
             Program.WriteLogLine("=====================");
         }

@@ -27,7 +27,7 @@ namespace Box.Client
                     gui_.AutoHide = true;
                     // The window handle must exist before the sync starts, so that its log and
                     // progress calls from worker threads are marshalled to the UI thread.
-                    IntPtr handle = gui_.Handle;
+                    _ = gui_.Handle;
                     gui_.DoSync();
                 }
 

@@ -149,7 +149,7 @@ namespace Box.Client
             string text = str as string;
             return (String.IsNullOrEmpty(text))
                 ? null
-                : (DateTime?)DateTime.FromFileTimeUtc(long.Parse(text));
+                : DateTime.FromFileTimeUtc(long.Parse(text));
         }
 
         public DateTime? CreatedOnBox
@@ -181,8 +181,7 @@ namespace Box.Client
 
         private RegistryKey GetEntryRegKey()
         {
-            string entrySubPath = GetEntrySubPath();
-            return rootKey_.CreateSubKey(entrySubPath);
+            return rootKey_.CreateSubKey(GetEntrySubPath());
         }
 
         string GetEntrySubPath()

@@ -21,8 +21,7 @@ namespace Setup
             string PkgLogFile = string.Format("{0}\\SetupWDFY.log", Path.GetTempPath());
             // Any state other than INSTALLSTATE_UNKNOWN counts as installed, so broken, advertised
             // or absent products also take the reinstall path.
-            bool IsWDFYInstalled = IsWorldDeskInstalled();
-            if (IsWDFYInstalled == true)
+            if (IsWorldDeskInstalled())
             {
                 var startInfo = new ProcessStartInfo();
                 startInfo.FileName = "msiexec.exe";
