@@ -190,6 +190,20 @@ namespace Tests
             var entry = new BoxEntry(new FileInfo(Path.Combine(moved, "x.txt")));
             Assert.True(new RegistryData(client.Account.Email, moved, entry).WasFileDownloadedEarlier());
         }
+
+        [Fact]
+        public void FolderPickerButtonTakesTheFocusFromAnEmptyFolderBox()
+        {
+            using var gui = new ClientGui("", token_);
+            gui.Show();
+            var path = gui.Controls["path_"];
+            var browse = gui.Controls["browseForPath_"];
+            path.Focus();
+
+            browse.Focus();
+
+            Assert.True(browse.Focused);
+        }
     }
 
     public class ClientPartsTests

@@ -639,6 +639,7 @@ namespace Box.Client
             // 
             // browseForPath_
             // 
+            this.browseForPath_.CausesValidation = false;
             this.browseForPath_.Location = new Point(363, 6);
             this.browseForPath_.Name = "browseForPath_";
             this.browseForPath_.Size = new Size(22, 19);
